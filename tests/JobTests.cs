@@ -73,16 +73,22 @@ public class JobTests : IDisposable
         Action onFound = () => found++, onLost = () => lost++;
         DefaultTrackableEventHandler.trackingFound += onFound;
         DefaultTrackableEventHandler.trackingLost += onLost;
-        Assert.True(Shown(false));
-        app.Command("found");
-        Assert.True(Shown(true));
-        Assert.Contains("Trackable Marker found", log.ToString());
-        app.Command("lost");
-        Assert.True(Shown(false));
-        Assert.Contains("Trackable Marker lost", log.ToString());
-        Assert.Equal((1, 1), (found, lost));
-        DefaultTrackableEventHandler.trackingFound -= onFound;
-        DefaultTrackableEventHandler.trackingLost -= onLost;
+        try
+        {
+            Assert.True(Shown(false));
+            app.Command("found");
+            Assert.True(Shown(true));
+            Assert.Contains("Trackable Marker found", log.ToString());
+            app.Command("lost");
+            Assert.True(Shown(false));
+            Assert.Contains("Trackable Marker lost", log.ToString());
+            Assert.Equal((1, 1), (found, lost));
+        }
+        finally
+        {
+            DefaultTrackableEventHandler.trackingFound -= onFound;
+            DefaultTrackableEventHandler.trackingLost -= onLost;
+        }
     }
 
     [Fact]
