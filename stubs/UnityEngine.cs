@@ -433,6 +433,11 @@ namespace UnityEngine
             return true;
         }
 
+        static List<T> All<T>()
+        {
+            return GameObject.all.SelectMany(g => g.components.OfType<T>()).ToList();
+        }
+
         static bool Running(Behaviour b)
         {
             return b.enabled && b.gameObject.activeInHierarchy;
@@ -443,7 +448,7 @@ namespace UnityEngine
         {
             Time.deltaTime = deltaTime;
             Input.down = keys;
-            var scripts = GameObject.all.SelectMany(g => g.components.OfType<MonoBehaviour>()).Where(Running).ToList();
+            var scripts = All<MonoBehaviour>().Where(Running).ToList();
             foreach (var script in scripts.Where(s => !s.started))
             {
                 script.started = true;
@@ -459,7 +464,7 @@ namespace UnityEngine
                 if (routine.wait <= 0 && !Next(routine))
                     routines.Remove(routine);
             }
-            foreach (var animator in GameObject.all.SelectMany(g => g.components.OfType<Animator>()).ToList())
+            foreach (var animator in All<Animator>())
                 animator.Step(deltaTime);
             Input.down = new KeyCode[0];
         }
@@ -467,7 +472,7 @@ namespace UnityEngine
         // Unloads the scene: OnDestroy goes to every script, then nothing of it is left.
         public static void Unload()
         {
-            foreach (var script in GameObject.all.SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList())
+            foreach (var script in All<MonoBehaviour>())
                 script.Send("OnDestroy");
             GameObject.all.Clear();
             routines.Clear();
