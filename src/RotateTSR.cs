@@ -60,6 +60,11 @@ public class RotateTSR : MonoBehaviour
                 for (int i = 0; i < cowRow.Length; i++)
                 {
                     mat_id = mat_id == 2 ? 0 : mat_id + 1;
+                    // The copy that reading material made last pass is replaced now, so it is destroyed.
+                    if (System.Array.IndexOf(cowMaterials, cowRow[i].GetComponent<Renderer>().sharedMaterial) < 0)
+                    {
+                        Destroy(cowRow[i].GetComponent<Renderer>().sharedMaterial);
+                    }
                     cowRow[i].GetComponent<Renderer>().material = cowMaterials[mat_id];
                 }
                 cowRow[0].GetComponent<Renderer>().material.renderQueue = 2500;

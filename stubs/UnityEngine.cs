@@ -12,10 +12,17 @@ namespace UnityEngine
     public class Object
     {
         public string name;
+        bool destroyed;
 
         public static implicit operator bool(Object o)
         {
-            return !(o is null);
+            return !(o is null) && !o.destroyed;
+        }
+
+        // A destroyed object tests false from then on.
+        public static void Destroy(Object obj)
+        {
+            obj.destroyed = true;
         }
     }
 

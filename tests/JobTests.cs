@@ -160,7 +160,9 @@ public class JobTests : IDisposable
         app.Command("click");
         app.Command("wait 1.8");
         Assert.Equal("Cow1/2500 Cow2/2500 Cow0/2500 Cow1/2500", Cows(app.tsrRotate));
+        var copies = app.tsrRotate.GetComponentsInChildren<Renderer>(true).Select(r => r.sharedMaterial).ToList();
         app.Command("wait 1.5");
+        Assert.All(copies, copy => Assert.False((bool)copy));
         Assert.InRange(Angle(app.tsrRotate), 2, 3);
         Assert.Equal("Cow2/2500 Cow0/2500 Cow1/2000 Cow2/2500", Cows(app.tsrRotate));
         Assert.Equal(2, app.tsrRotate.next_change);
