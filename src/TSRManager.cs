@@ -41,18 +41,18 @@ public class TSRManager : MonoBehaviour
 
     public void ChangeToTSR()
     {
-        // This maps the parlour angle onto one 6-degree stall (360/60). For y = 358, roboy = 1 and
-        // pos = 5/6. For y = 2, roboy = 5 and pos = 1/6.
-        float roboy = prRotate.localRotation.eulerAngles.y;
+        // This maps the parlour angle onto one 6-degree stall (360/60). For y = 358, stallAngle = 1
+        // and pos = 5/6. For y = 2, stallAngle = 5 and pos = 1/6.
+        float stallAngle = prRotate.localRotation.eulerAngles.y;
         if (prRotate.localRotation.eulerAngles.y > 355)
         {
-            roboy -= 357;
+            stallAngle -= 357;
         }
         else
         {
-            roboy += 3;
+            stallAngle += 3;
         }
-        robot.GetComponent<PlayAnimationAtFrame>().pos = (6 - roboy) / (360f / 60);
+        robot.GetComponent<PlayAnimationAtFrame>().pos = (6 - stallAngle) / (360f / 60);
         uiManager.BlockButton(false);
         rubber.parent = tsr.transform;
         rubber.localPosition = Vector3.zero;
