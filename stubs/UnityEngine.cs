@@ -129,19 +129,19 @@ namespace UnityEngine
 
     public class Transform : Component
     {
-        Transform up;
+        Transform parentTransform;
         internal List<Transform> children = new List<Transform>();
         public Vector3 localPosition;
         public Quaternion localRotation;
 
         public Transform parent
         {
-            get { return up; }
+            get { return parentTransform; }
             set
             {
-                up?.children.Remove(this);
-                up = value;
-                up?.children.Add(this);
+                parentTransform?.children.Remove(this);
+                parentTransform = value;
+                parentTransform?.children.Add(this);
             }
         }
 
