@@ -67,7 +67,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job1_TrackingShowsAndHidesTheContent()
+    public void TrackingShowsAndHidesTheContent()
     {
         int found = 0, lost = 0;
         Action onFound = () => found++, onLost = () => lost++;
@@ -106,7 +106,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job2_TheParlourTurnsEndlessly()
+    public void TheParlourTurnsEndlessly()
     {
         app.Command("found");
         Assert.Equal("Cow1/2000 Cow2/2000 Cow0/2000 Cow1/2000", Cows(app.parlourRotate));
@@ -122,7 +122,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job3_ClickZoomsIntoTheRobotCloseUp()
+    public void ClickZoomsIntoTheRobotCloseUp()
     {
         app.Command("found");
         app.Command("click");
@@ -155,21 +155,21 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job4_TheCloseUpTurnsEndlessly()
+    public void TheCloseUpTurnsEndlessly()
     {
         app.Command("click");
         app.Command("wait 1.8");
         Assert.Equal("Cow1/2500 Cow2/2500 Cow0/2500 Cow1/2500", Cows(app.tsrRotate));
         var copies = app.tsrRotate.GetComponentsInChildren<Renderer>(true).Select(r => r.sharedMaterial).ToList();
         app.Command("wait 1.5");
-        Assert.All(copies, copy => Assert.False((bool)copy));
+        Assert.All(copies, copy => Assert.False(copy));
         Assert.InRange(Angle(app.tsrRotate), 2, 3);
         Assert.Equal("Cow2/2500 Cow0/2500 Cow1/2000 Cow2/2500", Cows(app.tsrRotate));
         Assert.Equal(2, app.tsrRotate.next_change);
     }
 
     [Fact]
-    public void Job5_SecondClickZoomsBackOutAndTheParlourGoesOnFromTheCloseUp()
+    public void SecondClickZoomsBackOutAndTheParlourGoesOnFromTheCloseUp()
     {
         app.Command("click");
         app.Command("wait 4");
@@ -188,7 +188,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job6_TheButtonIsBlockedWhileAZoomPlays()
+    public void TheButtonIsBlockedWhileAZoomPlays()
     {
         app.Command("key space");
         app.Command("wait 1");
@@ -204,7 +204,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job7_FoundAgainInTheCloseUpKeepsTheParlourCowsHidden()
+    public void FoundAgainInTheCloseUpKeepsTheParlourCowsHidden()
     {
         app.Command("click");
         app.Command("wait 1");
@@ -219,7 +219,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job8_VMS200MilksCowAfterCow()
+    public void VMS200MilksCowAfterCow()
     {
         var trace = Trace(30, () => Station(app.vms200.cow, app.vms200.cups));
         Assert.Equal(new[] { "Cow1 ----", "Cow1 1---", "Cow1 12--", "Cow1 123-", "Cow1 1234", "Cow1 12--", "Cow1 ----", "away ----",
@@ -229,7 +229,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job9_VMS300ShowsTheMilkingAndLetsTheCowOutAfterTwiceMilkingTime()
+    public void VMS300ShowsTheMilkingAndLetsTheCowOutAfterTwiceMilkingTime()
     {
         var exit = app.vms300.GetComponent<Animator>();
         var trace = Trace(16, () => Station(app.vms300.cow, app.vms300.cups) + " "
